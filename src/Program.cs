@@ -84,6 +84,7 @@ internal class Program
                                 {
                                     // Initial call to NextValue to prime the counter
                                     cpuCounter.NextValue();
+                                    await Task.Delay(1000);
 
                                     // Get the CPU usage percentage
 
@@ -131,8 +132,8 @@ internal class Program
     }
 
     /// <summary>
-    /// A missing file gives an empty dictionary, so Main posts nothing. Only lines with exactly one
-    /// '=' are kept, so a value containing '=' is dropped. A repeated key keeps its last value.
+    /// A missing file gives an empty dictionary, so Main posts nothing. A line splits at its first
+    /// '=' and a line without one is skipped. A repeated key keeps its last value.
     /// </summary>
     static Dictionary<string, string> ReadSettings(string filePath)
     {
@@ -146,7 +147,7 @@ internal class Program
 
         foreach (var line in File.ReadLines(filePath))
         {
-            var keyValue = line.Split('=', StringSplitOptions.None);
+            var keyValue = line.Split('=', 2, StringSplitOptions.None);
 
             if (keyValue.Length == 2)
             {
@@ -188,7 +189,7 @@ internal class Program
         payload.disk_percent_free = message.DiskInfo.percent_free;
 
 
-        if (message.Service != null)
+        if (!string.IsNullOrEmpty(message.Service))
         {
             payload.service = message.Service;
             // The service is checked again here. If it is gone, cpu and memory stay 0 and the

@@ -72,6 +72,7 @@ namespace BraneVex.Tests
                 JsonElement payload = body.GetProperty("payload");
                 Assert.Equal("yes", payload.GetProperty("service").GetString());
                 Assert.True(payload.GetProperty("memory_usage").GetInt64() > 0);
+                Assert.True(payload.GetProperty("cpu_usage").GetDouble() > 0);
                 Assert.True(payload.GetProperty("disk_total_space").GetInt64() > 0);
                 Assert.Contains("Data posted to Uptime for monitorid 2", log);
             }
@@ -88,6 +89,22 @@ namespace BraneVex.Tests
 
             Assert.Contains("Service nosuch does not exist", log);
             Assert.Equal("unknown service", Body(Assert.Single(pushes)).GetProperty("status").GetString());
+        }
+
+        [Fact]
+        public void SectionWithoutServiceIsPostedUp()
+        {
+            var (pushes, _) = Run(Web);
+
+            Assert.Equal("up", Body(Assert.Single(pushes)).GetProperty("status").GetString());
+        }
+
+        [Fact]
+        public void ValueSplitsAtItsFirstEquals()
+        {
+            var (pushes, _) = Run("web=KEY1\nweb.enc=ENC1==\nweb.monitor_id=1\n");
+
+            Assert.Equal("ENC1==", Assert.Single(pushes)[2]);
         }
 
         [Fact]
