@@ -54,7 +54,7 @@ internal class Program
                 string Monitors_URL = settings["server"];
                 string monitorid = settings[sectionName + ".monitor_id"];
                 // This is read once per section, so every section reports the same drive.
-                DiskSpaceInfo diskСhecks = DiskSpaceUtility.GetDiskSpaceInfo();
+                DiskSpaceInfo diskInfo = DiskSpaceUtility.GetDiskSpaceInfo();
                 long memoryUsage = 0;
                 double cpuUsage = 0;
 
@@ -113,7 +113,7 @@ internal class Program
                 {
                     Server = Monitors_URL + "/api/push/" + monitorid,
                     Status = "up",
-                    DiskInfo = diskСhecks,
+                    DiskInfo = diskInfo,
                     ApiKey = apikey,
                     EncKey = enckey,
                     MonitorID = monitorid,
