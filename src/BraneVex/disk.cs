@@ -32,7 +32,7 @@ namespace BraneVex
             long freeSpace = currentDrive.TotalFreeSpace;
 
             // Calculate the percentage of free space on the current drive
-            double freeSpacePercentage = ((double)freeSpace / (double)totalSize) * 100;
+            double freeSpacePercentage = ((double)freeSpace / totalSize) * 100;
 
             return new DiskSpaceInfo
             {
