@@ -31,7 +31,7 @@ internal class Program
     {
         // Read settings from the configuration file
 
-        string filePath = AppDomain.CurrentDomain.BaseDirectory.ToString() + "settings.ini";
+        string filePath = AppDomain.CurrentDomain.BaseDirectory + "settings.ini";
 
         var settings = ReadSettings(filePath);
         // Settings are flat key=value pairs. A key without a dot names a section and holds its API
@@ -141,7 +141,7 @@ internal class Program
 
         if (!File.Exists(filePath))
         {
-            Console.WriteLine($"Settings file not found.");
+            Console.WriteLine("Settings file not found.");
             return settings;
         }
 
