@@ -43,7 +43,6 @@ internal class Program
         // Loop through all sections
         foreach (string sectionName in sectionKeys)
         {
-            bool metrics = false;
             string service = string.Empty;
             if (settings.ContainsKey(sectionName))
             {
